@@ -162,8 +162,14 @@ namespace OnlineSzamla.Konzol
             }
 
             // Built once before the loop so the error logging in the catch blocks gets a
-            // Tulajdonos even when the first attempt inside the loop fails.
-            tulajdonos = new Tulajdonos(pc);
+            // Tulajdonos even when the first attempt inside the loop fails. Its errors are left to the loop.
+            try
+            {
+                tulajdonos = new Tulajdonos(pc);
+            }
+            catch
+            {
+            }
             // Retries only socket errors: after the first failure it waits 10 seconds between
             // tries, and the fifth failure ends the program. Any other exception ends it at once.
             do

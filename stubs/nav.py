@@ -33,7 +33,7 @@ class Handler(BaseHTTPRequestHandler):
             body = '<{0}Response>{1}</{0}Response>'.format(operation, answer(operation, request))
         else:
             self.send_response(401)
-            body = ('<GeneralErrorResponse><result><funcCode>ERROR</funcCode><errorCode>INVALID_SECURITY_USER</errorCode>'
+            body = ('<GeneralErrorResponse><result><errorCode>INVALID_SECURITY_USER</errorCode>'
                     '<message>Helytelen authentikációs adatok</message></result></GeneralErrorResponse>')
         self.end_headers()
         self.wfile.write(body.encode())

@@ -8,7 +8,6 @@ using Xunit;
 
 namespace OnlineSzamla.Konzol.Tests;
 
-// Needs the database and the NAV stand-in that .ci/run starts.
 public class OnlineSzamlaTests
 {
     private readonly PostgresConnection pc = new PostgresConnection();
@@ -18,6 +17,11 @@ public class OnlineSzamlaTests
     [Fact]
     public void ProgramEgyTeljesKortFuttat()
     {
+        pc.Execute("UPDATE tulajdonos SET nav_login = NULL");
+        Process hibas = Process.Start("dotnet", "OnlineSzamla.Konzol.dll");
+        hibas.WaitForExit();
+        pc.Execute("UPDATE tulajdonos SET nav_login = 'tesztuser'");
+        Assert.Equal(0, hibas.ExitCode);
         pc.Execute("UPDATE program_allapot SET kommunikacio_kezdet = NULL");
         object szamla = Ertek("INSERT INTO szamla (szamlaszam, szamla_xml) VALUES ('T-1', '<a><invoiceNumber/></a>'), ('T-2', '<a>') RETURNING id");
         object partner = Ertek("INSERT INTO partner (nev, adoszam) VALUES ('jo', '12345676-2-42'), ('rossz', '12345670-2-42'), ('ures', '') RETURNING id");

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Net;
 using System.Xml.Serialization;
 using Soltetor.Utils;

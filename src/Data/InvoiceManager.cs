@@ -1,7 +1,4 @@
-using System;
 using System.Data;
-using System.IO;
-using System.Linq;
 using System.Net;
 using System.Text;
 using System.Xml.Linq;

@@ -1,4 +1,3 @@
-using System;
 using Soltetor.Utils;
 
 namespace Soltetor.OnlineSzamla.Data;

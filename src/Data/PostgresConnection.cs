@@ -1,4 +1,3 @@
-using System;
 using System.Data;
 using System.Net.Sockets;
 using Npgsql;
@@ -17,7 +16,6 @@ public class PostgresConnection
         Database = (string)Execute("SELECT current_database()").Rows[0][0];
     }
 
-    // Parameters: $1, $2 …
     public DataTable Execute(string sql, params object[] parameters)
     {
         using (NpgsqlConnection conn = new NpgsqlConnection(connectionString))

@@ -1,5 +1,3 @@
-using System.IO;
-
 namespace Soltetor.Utils;
 
 public static class Directories

@@ -1,11 +1,7 @@
-using System;
-using System.IO;
-
 namespace Soltetor.Utils;
 
 public static class MultiDebug
 {
-    // Errors before Init go to this file.
     private static string logFile = "OnlineSzamla.Konzol.log";
 
     public static void Init(string database) => logFile = database + ".log";
