@@ -32,7 +32,6 @@ public class OnlineSzamlaTests
             {
                 kimenet += sor + "\n";
             }
-            // Gives the alive mark time to be written.
             program.WaitForExit(2000);
             program.Kill();
         }

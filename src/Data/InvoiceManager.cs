@@ -33,7 +33,6 @@ public static class InvoiceManager
         }
     }
 
-    // A NAV error answer throws WebException.
     internal static XElement NavHivas(PostgresConnection pc, Tulajdonos tulajdonos, string muvelet, XElement tartalom)
     {
         XElement keres = new XElement(muvelet + "Request",
