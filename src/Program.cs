@@ -21,7 +21,7 @@ namespace OnlineSzamla.Konzol
         private static void LogException(Exception ex)
         {
             MultiDebug.WriteException(ex);
-            Multiker.MultikerHibaNaplozas(tulajdonos, $"program:38: {ex.GetType().Name} Message : {ex.Message} Detail: {ex.StackTrace.ToString()}");
+            Multiker.MultikerHibaNaplozas(tulajdonos, $"program:38: {ex.GetType().Name} Message : {ex.Message} Detail: {ex.StackTrace}");
             Multiker.HibaNaplozas(pc, $"{ex.GetType().Name} Message : {ex.Message}");
             Console.WriteLine(ex.ToString());
         }
@@ -156,7 +156,7 @@ namespace OnlineSzamla.Konzol
                 MultiDebug.WriteException(e);
                 // tulajdonos is still null here because the database connection failed before it
                 // could be created.
-                Multiker.MultikerHibaNaplozas(tulajdonos, $"program:164: {e.GetType().Name} Message : {e.Message} Detail: {e.StackTrace.ToString()}");
+                Multiker.MultikerHibaNaplozas(tulajdonos, $"program:164: {e.GetType().Name} Message : {e.Message} Detail: {e.StackTrace}");
                 Multiker.HibaNaplozas(pc, $"{e.GetType().Name} Message : {e.Message}");
                 return;
             }
@@ -184,7 +184,7 @@ namespace OnlineSzamla.Konzol
                 catch (SocketException errsock)
                 {
                     MultiDebug.WriteException(errsock);
-                    Multiker.MultikerHibaNaplozas(tulajdonos, $"program:191: {errsock.GetType().Name} Message : {errsock.Message} Detail: {errsock.StackTrace.ToString()}");
+                    Multiker.MultikerHibaNaplozas(tulajdonos, $"program:191: {errsock.GetType().Name} Message : {errsock.Message} Detail: {errsock.StackTrace}");
                     Multiker.HibaNaplozas(pc, $"{errsock.GetType().Name} Message : {errsock.Message}");
                     if (++resolvattempt <= 5)
                     {
@@ -199,7 +199,7 @@ namespace OnlineSzamla.Konzol
                 catch (Exception err)
                 {
                     MultiDebug.WriteException(err);
-                    Multiker.MultikerHibaNaplozas(tulajdonos, $"program:213: {err.GetType().Name} Message : {err.Message} Detail: {err.StackTrace.ToString()}");
+                    Multiker.MultikerHibaNaplozas(tulajdonos, $"program:213: {err.GetType().Name} Message : {err.Message} Detail: {err.StackTrace}");
                     Multiker.HibaNaplozas(pc, $"{err.GetType().Name} Message : {err.Message}");
                     return;
                 }
